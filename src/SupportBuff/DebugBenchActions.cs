@@ -73,7 +73,7 @@ namespace Zalvilor.SupportBuff
                 {
                     // A true return counts as updated and false as failed, so updated + failed
                     // always equals the number of pairs visited.
-                    if (DebugActions.ApplyOpinionLevel(colonists[i], colonists[j], Zalvilor.SupportBuff.Core.FriendshipLevel.Likes))
+                    if (DebugActions.ApplyOpinionLevel(colonists[i], colonists[j], Zalvilor.SupportBuff.Core.FriendshipLevel.B))
                         updated++;
                     else
                         failed++;
