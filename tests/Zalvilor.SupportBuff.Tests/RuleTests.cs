@@ -140,7 +140,8 @@ namespace Zalvilor.SupportBuff.Tests
             a.needs.mood.thoughts.memories.TryGainMemory(Opinion("S"), b);
             b.needs.mood.thoughts.memories.TryGainMemory(Opinion("B"), a);
             TestGame.Run("tick 60");
-            Assert.Equal(new[] { 0, 1, 0, 0 }, new[] { TestGame.Buff("Colonist1").summary.CountC, TestGame.Buff("Colonist1").summary.CountB, TestGame.Buff("Colonist1").summary.CountA, TestGame.Buff("Colonist1").summary.CountS });
+            SupportSummary s = TestGame.Buff("Colonist1").summary;
+            Assert.Equal(new[] { 0, 1, 0, 0 }, new[] { s.CountC, s.CountB, s.CountA, s.CountS });
 
             a.incapableOfViolence = true;
             Assert.Equal(0.9f, a.GetStatValue(StatDefOf.ShootingAccuracyPawn), 4);
