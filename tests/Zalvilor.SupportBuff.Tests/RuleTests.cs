@@ -14,8 +14,8 @@ namespace Zalvilor.SupportBuff.Tests
     {
         public RuleTests() => TestGame.Start();
 
-        private static Pawn Spawn(string kind, Faction faction, int x, int z) =>
-            (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(DefDatabase<PawnKindDef>.GetNamed(kind), faction), new IntVec3(x, 0, z), Find.CurrentMap);
+        private static Pawn Spawn(string kind, Faction faction, int x, int z, Map map = null) =>
+            (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(DefDatabase<PawnKindDef>.GetNamed(kind), faction), new IntVec3(x, 0, z), map ?? Find.CurrentMap);
 
         private static ThoughtDef Opinion(string tier) => DefDatabase<ThoughtDef>.GetNamed("Zalvilor_SupportBuff_Debug_Opinion" + tier);
 
@@ -107,7 +107,7 @@ namespace Zalvilor.SupportBuff.Tests
             Pawn beyond = Spawn("Muffalo", Faction.OfPlayer, 58, 51);
             Pawn stranger = Spawn("Muffalo", Outlanders, 51, 50);
             Pawn gone = Spawn("Muffalo", Faction.OfPlayer, 49, 50);
-            Pawn away = (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(PawnKindDefOf.Muffalo, Faction.OfPlayer), new IntVec3(50, 0, 51), new Map(1, new IntVec3(100, 1, 100)));
+            Pawn away = Spawn("Muffalo", Faction.OfPlayer, 50, 51, new Map(1, new IntVec3(100, 1, 100)));
             foreach (Pawn animal in new[] { near, beyond, stranger, gone, away })
             {
                 colonist.relations.AddDirectRelation(PawnRelationDefOf.Bond, animal);
