@@ -60,6 +60,9 @@ namespace Verse
         /// <summary>The user's input for the window being drawn, by row label.</summary>
         public static readonly Dictionary<string, string> TypedValues = new Dictionary<string, string>();
 
+        /// <summary>The width of one column; the stand-in prints rows and does no layout.</summary>
+        public float ColumnWidth { get; set; }
+
         public void Begin(Rect rect)
         {
         }

@@ -1,7 +1,8 @@
 /*
  * Draws the settings window: one row per setting, checkboxes for the toggles and sliders for the
  * numbers (whole numbers for thresholds, ticks and importance). Each row's label is the keyed
- * string Zalvilor_SupportBuff_Settings_ followed by the field name.
+ * string Zalvilor_SupportBuff_Settings_ followed by the field name. The rows are laid out in two
+ * columns, so all of them fit inside the window.
  */
 using System;
 using UnityEngine;
@@ -16,6 +17,9 @@ namespace Zalvilor.SupportBuff
             SupportBuffSettings s = SupportBuffMod.Settings;
             var listing = new Listing_Standard();
             listing.Begin(inRect);
+            // Set after Begin, which resets the width to the whole rect. A row that would pass the
+            // bottom of the rect starts the next column; 17 is the gap between columns.
+            listing.ColumnWidth = (inRect.width - 17f) / 2f;
             Int(listing, "thresholdC", ref s.thresholdC, 0, 100);
             Int(listing, "thresholdB", ref s.thresholdB, 0, 100);
             Int(listing, "thresholdA", ref s.thresholdA, 0, 100);
