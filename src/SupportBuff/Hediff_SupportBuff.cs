@@ -84,10 +84,10 @@ namespace Zalvilor.SupportBuff
             // Scribe_Values needs ref variables, so the counts are copied into locals. When
             // saving, the locals carry the current values. When loading, Scribe overwrites them
             // and the summaries are rebuilt from them below.
-            int cA = summary.CountC, cB = summary.CountB, cA2 = summary.CountA, cS = summary.CountS;
-            Scribe_Values.Look(ref cA, "supportC");
+            int cC = summary.CountC, cB = summary.CountB, cA = summary.CountA, cS = summary.CountS;
+            Scribe_Values.Look(ref cC, "supportC");
             Scribe_Values.Look(ref cB, "supportB");
-            Scribe_Values.Look(ref cA2, "supportA");
+            Scribe_Values.Look(ref cA, "supportA");
             Scribe_Values.Look(ref cS, "supportS");
 
             int iC = intimateSummary.CountC, iB = intimateSummary.CountB,
@@ -104,7 +104,7 @@ namespace Zalvilor.SupportBuff
             {
                 // The summaries are rebuilt only in LoadingVars, the pass in which the locals have
                 // just received the saved counts.
-                summary = new SupportSummary(cA, cB, cA2, cS);
+                summary = new SupportSummary(cC, cB, cA, cS);
                 intimateSummary = new SupportSummary(iC, iB, iA, iS);
             }
         }

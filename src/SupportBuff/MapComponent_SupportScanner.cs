@@ -137,10 +137,10 @@ namespace Zalvilor.SupportBuff
             Faction selfFaction = self.Faction;
             // The predicate drops self, ineligible pawns and other factions. The distance filter
             // itself is left to RadialQuery.
-            var in_radius = RadialQuery.Within(
+            var inRadius = RadialQuery.Within(
                 self.Position, all, radius,
                 p => p != self && IsEligible(p) && p.Faction == selfFaction);
-            foreach (Pawn other in in_radius)
+            foreach (Pawn other in inRadius)
             {
                 int opinionOfRec = self.relations.OpinionOf(other);
                 int opinionOfSupp = other.relations.OpinionOf(self);

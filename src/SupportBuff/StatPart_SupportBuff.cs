@@ -66,9 +66,9 @@ namespace Zalvilor.SupportBuff
             if (scale == null || cap == null) return false;
             // Scale and Cap are the pawn's own stat values, so whatever changes those stats for
             // this pawn also changes the offset.
-            float baseValue = p.GetStatValue(scale);
+            float scaleValue = p.GetStatValue(scale);
             float capValue = p.GetStatValue(cap);
-            offset = BuffCalculator.ComputeOffset(total, baseValue, capValue);
+            offset = BuffCalculator.ComputeOffset(total, scaleValue, capValue);
             return offset > 0f;
         }
 
