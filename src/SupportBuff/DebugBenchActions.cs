@@ -59,7 +59,7 @@ namespace Zalvilor.SupportBuff
             // FAIL rather than as an OK with zero pairs.
             if (colonists.Count < 2)
             {
-                Shared.MyLog.Message("[SETUP](" + "opinion-all-to-b" + ") return => result: FAIL, reason: not enough colonists, count: " + (colonists.Count));
+                Shared.MyLog.Message("[SETUP](opinion-all-to-b) return => result: FAIL, reason: not enough colonists, count: " + colonists.Count);
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace Zalvilor.SupportBuff
             }
 
             // The "pairs" figure is only the successful pairs, not the total visited.
-            Shared.MyLog.Message("[SETUP](" + "opinion-all-to-b" + ") return => result: OK, colonists: " + (colonists.Count) + ", pairs: " + (updated) + ", failed: " + (failed));
+            Shared.MyLog.Message("[SETUP](opinion-all-to-b) return => result: OK, colonists: " + colonists.Count + ", pairs: " + updated + ", failed: " + failed);
         }
 
         [Reloadable]
@@ -118,7 +118,7 @@ namespace Zalvilor.SupportBuff
 
             // The boxed TimeSpeed value must match the field's type, or SetValue throws.
             field.SetValue(tickManager, speed);
-            Shared.MyLog.Message("[SETUP](" + label + ") return => result: OK, speed: " + (speed));
+            Shared.MyLog.Message("[SETUP](" + label + ") return => result: OK, speed: " + speed);
         }
 
         [Reloadable]
@@ -147,7 +147,7 @@ namespace Zalvilor.SupportBuff
             // Only the in-memory flag on the settings object changes here. Nothing in this method
             // writes the settings to disk.
             settings.showSupportLines = enable;
-            Shared.MyLog.Message("[SETUP](" + label + ") return => result: OK, enabled: " + (enable));
+            Shared.MyLog.Message("[SETUP](" + label + ") return => result: OK, enabled: " + enable);
         }
 
         [Reloadable]
