@@ -43,7 +43,7 @@ namespace Zalvilor.SupportBuff
             // Because of this subscription, every later settings change rewrites the four offsets
             // for the rest of the session.
             SupportBuffMod.OnSettingsChanged += SyncOffsets;
-            Zalvilor.Shared.MyLog.Message("DebugThoughtBootstrap: 4 ThoughtDef registered");
+            MyLog.Message("DebugThoughtBootstrap: 4 ThoughtDef registered");
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace Zalvilor.SupportBuff
         /// </summary>
         private static ThoughtDef CreateAndRegister(string defName, int offset)
         {
-            string label = Translator.Translate(defName + "_Label").Resolve();
-            string desc = Translator.Translate(defName + "_Description").Resolve();
+            string label = (defName + "_Label").Translate().Resolve();
+            string desc = (defName + "_Description").Translate().Resolve();
             // A single stage holds the whole offset, so one gained memory contributes exactly the
             // level's threshold as baseOpinionOffset.
             ThoughtDef def = new ThoughtDef
@@ -215,9 +215,8 @@ namespace Zalvilor.SupportBuff
             }
             List<DebugMenuOption> items = candidates.Select(b =>
             {
-                Pawn captured = b;
                 // Choosing a B opens a second menu that picks the level for this A and B.
-                return new DebugMenuOption(b.LabelShort, DebugMenuOptionMode.Action, () => OpenLevelMenu(a, captured));
+                return new DebugMenuOption(b.LabelShort, DebugMenuOptionMode.Action, () => OpenLevelMenu(a, b));
             }).ToList();
             Find.WindowStack.Add(new Dialog_DebugOptionListLister(items));
         }
@@ -226,13 +225,12 @@ namespace Zalvilor.SupportBuff
         {
             List<DebugMenuOption> items = new List<DebugMenuOption>();
             // Adds one option per FriendshipLevel value, in the order the enum declares them.
-            foreach (FriendshipLevel level in (FriendshipLevel[])Enum.GetValues(typeof(FriendshipLevel)))
+            foreach (FriendshipLevel level in Enum.GetValues(typeof(FriendshipLevel)))
             {
-                FriendshipLevel captured = level;
                 items.Add(new DebugMenuOption(level.ToString(), DebugMenuOptionMode.Action, () =>
                 {
                     // The same level is applied in both directions.
-                    bool ok = ApplyOpinionLevel(a, b, captured);
+                    bool ok = ApplyOpinionLevel(a, b, level);
                     if (!ok)
                     {
                         MyLog.Message($"[TEST](set-opinion) return => result: SKIP, reason: memories handler is null, a: {a.LabelShort}, b: {b.LabelShort}");
@@ -242,7 +240,7 @@ namespace Zalvilor.SupportBuff
                     // side reached its target.
                     int opAB = a.relations.OpinionOf(b);
                     int opBA = b.relations.OpinionOf(a);
-                    MyLog.Message($"[TEST](set-opinion) return => result: OK, a: {a.LabelShort}, b: {b.LabelShort}, level: {captured}, opinionA: {opAB}, opinionB: {opBA}");
+                    MyLog.Message($"[TEST](set-opinion) return => result: OK, a: {a.LabelShort}, b: {b.LabelShort}, level: {level}, opinionA: {opAB}, opinionB: {opBA}");
                 }));
             }
             Find.WindowStack.Add(new Dialog_DebugOptionListLister(items));
