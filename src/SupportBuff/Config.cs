@@ -94,7 +94,7 @@ namespace Zalvilor.SupportBuff
             StatDef d = DefDatabase<StatDef>.GetNamed(defName, false);
             if (d == null)
             {
-                Zalvilor.Shared.MyLog.Warning($"StatDef '{defName}' not found, base value override skipped.");
+                MyLog.Warning($"StatDef '{defName}' not found, base value override skipped.");
                 return;
             }
             d.defaultBaseValue = value;
